@@ -314,7 +314,7 @@ public class Game : MonoBehaviour {
             }
             if (randbonus == 2)
             {
-                StartCoroutine(BonusX15());
+                StartCoroutine(BonusX05());
             }
 
         }
