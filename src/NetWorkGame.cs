@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 public class NetWorkGame : MonoBehaviour {
     // Адрес на который будет подключаться игра
-    private const string signalRUrl = @"http://game-server.example/";
+    public string signalRUrl = @"http://game-server.example/";
     // Создаем подключение
     HubConnection Connection;
     IHubProxy HubProxy;
@@ -257,10 +257,10 @@ public class NetWorkGame : MonoBehaviour {
         if (NetWorkStatus)
         {
             CanvasStat.SetActive(false);
-            CanvasStatOnline.SetActive(true);
+            CanvasOnlineStat.SetActive(true);
             if (PlayerPrefs.GetString("PlayerLogin", "null") == "null")
             {
-                CanvasStatOnline.SetActive(false);
+                CanvasOnlineStat.SetActive(false);
                 CanvasVhod.SetActive(true);
             }
             else
