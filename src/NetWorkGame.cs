@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using uSignalR.Hubs;
 using System;
+using System.Collections.Concurrent;
 using UnityEngine.Advertisements;
 using UnityEngine.UI;
 
@@ -35,6 +36,7 @@ public class NetWorkGame : MonoBehaviour {
 
     object[] OtvetObject;
     bool otvetbool = false;
+    readonly ConcurrentQueue<object[]> Otvety = new ConcurrentQueue<object[]>();
 
     string rezult = string.Empty;
 
@@ -87,6 +89,7 @@ public class NetWorkGame : MonoBehaviour {
 
     public void Update () {
 
+        otvetbool = Otvety.TryDequeue(out OtvetObject);
         if (otvetbool)
         {
             //string 5 - Аккаунта не существует, 4 - неверный пароль, 3 - Успешный вход, 2 - Регистрация пройдена, 1 - аккаунт существует;
@@ -107,7 +110,7 @@ public class NetWorkGame : MonoBehaviour {
             {
                 PlayerPrefs.SetString("PlayerLogin", Login.text);
                 PlayerPrefs.DeleteKey("PlayerPassword");
-                PlayerPrefs.SetString("PlayerFullName", RegFullName.text);
+                PlayerPrefs.DeleteKey("PlayerFullName");
                 CanvasVhod.SetActive(false);
                 CanvasOnlineStat.SetActive(true);
                 LoadOnlineTable();
@@ -133,6 +136,7 @@ public class NetWorkGame : MonoBehaviour {
             }
             if (OtvetObject[0].ToString() == "8")
             {
+                PlayerPrefs.SetString("PlayerFullName", OtvetObject[1].ToString());
                 OnlineTextMyStat.text = "Name:" + OtvetObject[1].ToString() + " Score " + OtvetObject[2].ToString() + " Game: " + OtvetObject[3].ToString() + " Всего очков " + OtvetObject[4].ToString()
                 + " Time " + OtvetObject[5].ToString() + " Help " + OtvetObject[6].ToString();
                 HubProxy.Invoke("TopScore");
@@ -242,13 +246,12 @@ public class NetWorkGame : MonoBehaviour {
     }
 
 
-     // Меняется объект с именем OtvetObject 
-     // и bool otvetbool = true;
+     // Ответ встаёт в очередь Otvety,
+     // Update берёт из неё по одному ответу за кадр.
     # region
     void OtvetMessage(object[] obj)
     {
-        OtvetObject = obj;
-        otvetbool = true;
+        Otvety.Enqueue(obj);
     }
     # endregion
 
@@ -295,6 +298,7 @@ public class NetWorkGame : MonoBehaviour {
         while (true)
         {
             yield return new WaitForSeconds(10f);
+            internetReachability = Application.internetReachability;
             if (internetReachability.ToString() == "NotReachable")
             {
                 

@@ -105,10 +105,14 @@ public class OnlineTests
     {
         var s = Load(url);
         var login = NewLogin();
+        var anna = NewLogin();
+        Register(s, "Анна", anna, "pa");
+        Until(s, () => Text(s, "OnlineTextMyStat").StartsWith("Name:Анна"));
+        s.Do("OnClikOnlineEixt");
         s.Do("OnClickStatOnline");
         s.Do("OnClikVhodReg");
         Register(s, "Пётр", login, "pw");
-        Until(s, () => Text(s, "TopScore") != string.Empty);
+        Until(s, () => Text(s, "OnlineTextMyStat").StartsWith("Name:Пётр"));
         s.Do("OnClikOnlineEixt");
         Assert.Equal("null", PlayerPrefs.GetString("PlayerLogin"));
         Assert.True(Active(s, "CanvasMenu"));
@@ -134,6 +138,15 @@ public class OnlineTests
         Assert.False(Active(s, "CanvasOnlineStat"));
         s.Do("OnClickStatOnline");
         Assert.True(Active(s, "CanvasOnlineStat"));
+
+        // Вход в другой аккаунт берёт полное имя с сервера, а не из формы регистрации.
+        s.Do("OnClikOnlineEixt");
+        s.Do("OnClickStatOnline");
+        s.Do("set Login " + anna);
+        s.Do("set Password pa");
+        s.Do("OnClikVhod");
+        Until(s, () => PlayerPrefs.GetString("PlayerLogin") == anna && Text(s, "OnlineTextMyStat").StartsWith("Name:Анна"));
+        Assert.Equal("Анна", PlayerPrefs.GetString("PlayerFullName"));
     }
 
     [Fact]
@@ -146,6 +159,14 @@ public class OnlineTests
         b.Do("OnClikSendMessage");
         Assert.Equal(string.Empty, b.objects["Message"].GetComponent<UnityEngine.UI.InputField>().text);
         Until(a, () => Text(a, "OnlineChat") == "Анна:привет" + Environment.NewLine);
+
+        // Два ответа за один кадр оба доходят.
+        b.Do("set Message раз");
+        b.Do("OnClikSendMessage");
+        b.Do("set Message два");
+        b.Do("OnClikSendMessage");
+        Thread.Sleep(500);
+        Until(a, () => Text(a, "OnlineChat").EndsWith("Анна:раз" + Environment.NewLine + "Анна:два" + Environment.NewLine));
     }
 
     [Fact]
