@@ -640,6 +640,7 @@ public class Game : MonoBehaviour {
 
     void TimeCount()
     {
+        sec++;
         if (sec > 59)
         {
             sec = 0;
@@ -658,7 +659,6 @@ public class Game : MonoBehaviour {
             den++;
             PlayerPrefs.SetInt("den", den);
         }
-        sec++;
         PlayerPrefs.SetInt("sec", sec);
         StatTime.text = den.ToString() + "d:" + hour.ToString() + "h:" + min.ToString() + "m:" + sec.ToString() + "s";
     }
@@ -684,6 +684,11 @@ public class Game : MonoBehaviour {
     {
         gameObjects = GameObject.FindGameObjectsWithTag("GroundCube");
 
+        for (var i = 0; i < gameObjects.Length; i++)
+        {
+            Destroy(gameObjects[i]);
+        }
+        gameObjects = GameObject.FindGameObjectsWithTag("bonusx2");
         for (var i = 0; i < gameObjects.Length; i++)
         {
             Destroy(gameObjects[i]);
