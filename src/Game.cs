@@ -247,18 +247,18 @@ public class Game : MonoBehaviour {
 
     void ConstructMap(int distancegenerate)
     {
-        for (int y = 0; y < 10; y++)
+        for (int x = 0; x < 10; x++)
         {
-            for (int al = 4; al >= 0; al--)
+            for (int y = 4; y >= 0; y--)
             {
-                    if (map[al, y] == 1)
+                    if (map[y, x] == 1)
                     {
-                        Vector3 pos = new Vector3(y * 3 + (distancegenerate * 30), al, 0);
+                        Vector3 pos = new Vector3(x * 3 + (distancegenerate * 30), y, 0);
                         StartCoroutine(Inst(pos, block));
                     }
-                    if (map[4, y] == 2 && al == 4 && map[4, y] != 1)
+                    if (map[4, x] == 2 && y == 4 && map[4, x] != 1)
                     {
-                        Vector3 pos = new Vector3(y * 3 + (distancegenerate * 30), al - 1, 0);
+                        Vector3 pos = new Vector3(x * 3 + (distancegenerate * 30), y - 1, 0);
                         StartCoroutine(Inst(pos, bonusx2));
                     }
 
@@ -376,9 +376,9 @@ public class Game : MonoBehaviour {
         BonusText.text = string.Empty;
     }
 
-    IEnumerator Inst(Vector3 pos, GameObject str)
+    IEnumerator Inst(Vector3 pos, GameObject prefab)
     {
-        GameObject ob = Instantiate(str, pos, Quaternion.identity);
+        GameObject ob = Instantiate(prefab, pos, Quaternion.identity);
         yield return new WaitForSeconds(1f);
     }
 
