@@ -273,7 +273,7 @@ public class NetWorkGame : MonoBehaviour {
         }
         else
         {
-            StartCoroutine(EroorMessage("Нет интернета"));
+            StartCoroutine(ErrorMessage("Нет интернета"));
         }
     }
 
@@ -284,7 +284,7 @@ public class NetWorkGame : MonoBehaviour {
         HubProxy.Invoke("CountTable");
     }
 
-    IEnumerator EroorMessage(string text)
+    IEnumerator ErrorMessage(string text)
     {
         ErorrText.text = text;
         CanvasErorr.SetActive(true);
