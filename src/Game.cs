@@ -378,7 +378,7 @@ public class Game : MonoBehaviour {
 
     IEnumerator Inst(Vector3 pos, GameObject prefab)
     {
-        GameObject ob = Instantiate(prefab, pos, Quaternion.identity);
+        Instantiate(prefab, pos, Quaternion.identity);
         yield return new WaitForSeconds(1f);
     }
 
@@ -597,7 +597,7 @@ public class Game : MonoBehaviour {
 
     IEnumerator RepeatingFunction()
     {
-        while (1 > 0)
+        while (true)
         {
             FPScount();
             TimeCount();

@@ -38,8 +38,6 @@ public class NetWorkGame : MonoBehaviour {
     bool otvetbool = false;
     readonly ConcurrentQueue<object[]> Otvety = new ConcurrentQueue<object[]>();
 
-    string rezult = string.Empty;
-
     bool NetWorkStatus = false;
 
     void Awake()
@@ -54,7 +52,7 @@ public class NetWorkGame : MonoBehaviour {
 
         Connection = new HubConnection(signalRUrl);
         HubProxy = Connection.CreateProxy("NetWorkGame");
-        HubProxy.Subscribe("otvet").Data += new Action<object[]>(OtvetMessage);
+        HubProxy.Subscribe("otvet").Data += OtvetMessage;
 
 
         try
